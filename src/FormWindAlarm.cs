@@ -80,6 +80,7 @@ namespace WindAlarm {
         private System.Windows.Forms.TextBox edtStorageDir;
         private System.Windows.Forms.CheckBox chkStoreData;
         private System.Windows.Forms.Button btnSearchStation;
+        private System.Windows.Forms.Button btnReceiveStationList;
         private System.Windows.Forms.TextBox edtSearchStation;
         private System.Windows.Forms.Label lblSearchStation;
 	private System.Net.WebException lastWebException;
@@ -201,6 +202,7 @@ namespace WindAlarm {
             this.panelWeather = new System.Windows.Forms.Panel();
             this.tabPageStations = new System.Windows.Forms.TabPage();
             this.btnSearchStation = new System.Windows.Forms.Button();
+            this.btnReceiveStationList = new System.Windows.Forms.Button();
             this.edtSearchStation = new System.Windows.Forms.TextBox();
             this.lblSearchStation = new System.Windows.Forms.Label();
             this.tvStations = new WindAlarm.TriStateTreeView();
@@ -359,6 +361,7 @@ namespace WindAlarm {
             // 
             // tabPageStations
             // 
+            this.tabPageStations.Controls.Add(this.btnReceiveStationList);
             this.tabPageStations.Controls.Add(this.btnSearchStation);
             this.tabPageStations.Controls.Add(this.edtSearchStation);
             this.tabPageStations.Controls.Add(this.lblSearchStation);
@@ -374,6 +377,13 @@ namespace WindAlarm {
             this.toolTip.SetToolTip(this.btnSearchStation, resources.GetString("btnSearchStation.ToolTip"));
             this.btnSearchStation.UseVisualStyleBackColor = true;
             this.btnSearchStation.Click += new System.EventHandler(this.btnSearchStation_Click);
+            // 
+            // btnReceiveStationList
+            // 
+            resources.ApplyResources(this.btnReceiveStationList, "btnReceiveStationList");
+            this.btnReceiveStationList.Name = "btnReceiveStationList";
+            this.btnReceiveStationList.UseVisualStyleBackColor = true;
+            this.btnReceiveStationList.Click += new System.EventHandler(this.btnReceiveStationList_Click);
             // 
             // edtSearchStation
             // 
@@ -881,7 +891,7 @@ namespace WindAlarm {
             // The config sits one level above LocalUserAppDataPath, outside its last folder, so it
             // is shared by all versions. If the file is missing there, a copy next to the
             // executable is read.
-            string filename = System.Windows.Forms.Application.LocalUserAppDataPath.Substring(0, System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf(@"\")) + @"\windalarm.config.xml";
+            string filename = System.Windows.Forms.Application.LocalUserAppDataPath.Substring(0, System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf(Path.DirectorySeparatorChar)) + @"\windalarm.config.xml";
             if (!File.Exists(filename))
                 filename = System.Windows.Forms.Application.StartupPath + @"\windalarm.config.xml";
             if (File.Exists(filename)) {
@@ -927,7 +937,7 @@ namespace WindAlarm {
             // An empty storage directory falls back to the shared user data folder used for the
             // config.
             if (configStorageDir.Length == 0)
-                configStorageDir = System.Windows.Forms.Application.LocalUserAppDataPath.Substring(0, System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf(@"\"));
+                configStorageDir = System.Windows.Forms.Application.LocalUserAppDataPath.Substring(0, System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf(Path.DirectorySeparatorChar));
             // A limit of 0 means off and is shown as an empty field. SaveConfig turns an empty
             // field back into 0.
             edtWindspeedAlarm.Text = configWindspeedAlarm > 0 ? configWindspeedAlarm.ToString() : "";
@@ -950,7 +960,7 @@ namespace WindAlarm {
 
         public void SaveConfig() {
             XmlTextWriter xmlwriter;
-            string filename = System.Windows.Forms.Application.LocalUserAppDataPath.Substring (0, System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf (@"\")) + @"\windalarm.config.xml";
+            string filename = System.Windows.Forms.Application.LocalUserAppDataPath.Substring (0, System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf (Path.DirectorySeparatorChar)) + @"\windalarm.config.xml";
             try {
                 // Empty fields are stored as 0, which disables that limit.
                 configWindspeedAlarm = edtWindspeedAlarm.Text.Length > 0 ? int.Parse (edtWindspeedAlarm.Text) : 0;
@@ -977,7 +987,7 @@ namespace WindAlarm {
                 configStoreData = chkStoreData.Checked;
                 // The storage directory is never saved empty. It falls back to the shared user
                 // data folder.
-                configStorageDir = edtStorageDir.Text.Length > 0 ? edtStorageDir.Text : System.Windows.Forms.Application.LocalUserAppDataPath.Substring(0, System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf(@"\"));
+                configStorageDir = edtStorageDir.Text.Length > 0 ? edtStorageDir.Text : System.Windows.Forms.Application.LocalUserAppDataPath.Substring(0, System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf(Path.DirectorySeparatorChar));
                 // Always writes to the user folder, even if the config was read from the startup
                 // folder. Encoding.Default is the system ANSI code page, declared in the XML
                 // header.
@@ -1048,8 +1058,19 @@ namespace WindAlarm {
             }
         }
 
+        /// <summary>
+        /// The user's start-up folder. Mono has none on Linux, where the XDG autostart folder
+        /// stands in for it.
+        /// </summary>
+        private static string StartupFolder {
+            get {
+                string folder = Environment.GetFolderPath (Environment.SpecialFolder.Startup);
+                return folder.Length > 0 ? folder : Directory.CreateDirectory (Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.ApplicationData), "autostart")).FullName;
+            }
+        }
+
         private bool IsAutoStart() {
-            DirectoryInfo dirInfo = new DirectoryInfo(Environment.GetFolderPath (Environment.SpecialFolder.Startup));
+            DirectoryInfo dirInfo = new DirectoryInfo(StartupFolder);
             FileInfo[] arrFi = dirInfo.GetFiles();
             ShellLink link = new ShellLink();
             foreach (FileInfo fi in arrFi) {
@@ -1065,7 +1086,7 @@ namespace WindAlarm {
         }
 
         private bool DelAutoStart() {
-            DirectoryInfo dirInfo = new DirectoryInfo(Environment.GetFolderPath (Environment.SpecialFolder.Startup));
+            DirectoryInfo dirInfo = new DirectoryInfo(StartupFolder);
             FileInfo[] arrFi = dirInfo.GetFiles();
             ShellLink link = new ShellLink();
             foreach (FileInfo fi in arrFi) {
@@ -1085,8 +1106,8 @@ namespace WindAlarm {
             ShellLink link = new ShellLink(); 
             // The shortcut always points to WindAlarm.exe in the startup folder, whatever the
             // running executable is called.
-            link.ShortCutFile = Environment.GetFolderPath (Environment.SpecialFolder.Startup) + @"\WindAlarm.lnk"; 
-            link.Target = System.Windows.Forms.Application.StartupPath + @"\WindAlarm.exe"; 
+            link.ShortCutFile = StartupFolder + @"\WindAlarm.lnk"; 
+            link.Target = Path.Combine (System.Windows.Forms.Application.StartupPath, "WindAlarm.exe"); 
             link.WorkingDirectory = System.Windows.Forms.Application.StartupPath; 
             link.Arguments = ""; 
             link.Description = "WindAlarm"; 
@@ -1094,6 +1115,13 @@ namespace WindAlarm {
             link.IconIndex = 0; 
             link.Save();             
         }
+
+		/// <summary>
+		/// NOAA's METAR folder, set in the program's .config.
+		/// </summary>
+		private static string NoaaMetarUrl {
+			get { return System.Configuration.ConfigurationManager.AppSettings ["NoaaMetarUrl"]; }
+		}
 
 		private WebRequest CreateWebRequest (string strUrl) {
 			WebRequest webrequest = WebRequest.Create (strUrl);
@@ -1106,7 +1134,7 @@ namespace WindAlarm {
 		}
 
         public string GetWeatherNoaaGovMetarDecoded (string station) {
-            string strUrl = @"https://tgftp.nws.noaa.gov/data/observations/metar/decoded/" + station + ".TXT";
+            string strUrl = NoaaMetarUrl + "decoded/" + station + ".TXT";
             WebRequest webrequest = CreateWebRequest(strUrl);
             WebResponse webresponse = webrequest.GetResponse();
             Stream responsestream = null;
@@ -1134,7 +1162,7 @@ namespace WindAlarm {
 				// of the most recent fetch. An empty string is returned when the request fails or
 				// the id is not found.
 				this.lastWebException = null;
-				string strUrl = @"https://tgftp.nws.noaa.gov/data/observations/metar/decoded/" + station + ".TXT";
+				string strUrl = NoaaMetarUrl + "stations/" + station + ".TXT";
 				WebRequest webrequest = CreateWebRequest(strUrl);
 				WebResponse webresponse = webrequest.GetResponse();
 				Stream responsestream = null;
@@ -1152,7 +1180,7 @@ namespace WindAlarm {
 					streamreader.Close();
 				}
 				// The report is flattened to one line. The text from the first occurrence of the
-				// station id on is kept, which drops the decoded header before the coded line.
+				// station id on is kept, which drops the date line before the coded report.
 				weatherInfoBuffer.Replace ("\r", "");
 				weatherInfoBuffer.Replace ("\n", " ");
 				int nsep = weatherInfoBuffer.ToString().IndexOf (station);
@@ -1170,7 +1198,7 @@ namespace WindAlarm {
             ArrayList stationlist = new ArrayList ();
             StringBuilder buffer = new StringBuilder();
             try {
-                string strUrl = @"https://tgftp.nws.noaa.gov/data/observations/metar/decoded/";
+                string strUrl = NoaaMetarUrl + "decoded/";
                 WebRequest webrequest = CreateWebRequest(strUrl);
                 WebResponse webresponse = webrequest.GetResponse();
                 Stream responsestream = null;
@@ -1201,7 +1229,7 @@ namespace WindAlarm {
             }
             for (int i = 0; i < stationlist.Count; i++) {
                 try {
-                    string strUrl = "https://tgftp.nws.noaa.gov/data/observations/metar/decoded/" + stationlist [i].ToString();
+                    string strUrl = NoaaMetarUrl + "decoded/" + stationlist [i].ToString();
                     WebRequest webrequest = CreateWebRequest(strUrl);
                     WebResponse webresponse = webrequest.GetResponse();
                     Stream responsestream = webresponse.GetResponseStream();
@@ -1251,7 +1279,6 @@ namespace WindAlarm {
                             }
                         }                            
                     }
-                    i++;
                     // SortedList orders stations by country, then place, then id, which is the
                     // grouping the XML writer relies on. A duplicate key throws and that station
                     // is dropped by the empty catch.
@@ -1452,7 +1479,7 @@ namespace WindAlarm {
             CheckConfigControlsForChangeAndSave();
             // This is the parent of the version-specific user data folder. Sibling folders are
             // deleted with their contents, and only the current one is kept.
-            string userTempPath = System.Windows.Forms.Application.LocalUserAppDataPath.Substring (0, System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf (@"\"));
+            string userTempPath = System.Windows.Forms.Application.LocalUserAppDataPath.Substring (0, System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf (Path.DirectorySeparatorChar));
             if (Directory.Exists (userTempPath)) {
                 string [] userTemps = Directory.GetDirectories (userTempPath);
                 for (int i = 0; i < userTemps.Length; i++) {
