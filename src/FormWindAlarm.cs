@@ -1279,6 +1279,7 @@ namespace WindAlarm {
                             }
                         }                            
                     }
+                    i++;
                     // SortedList orders stations by country, then place, then id, which is the
                     // grouping the XML writer relies on. A duplicate key throws and that station
                     // is dropped by the empty catch.

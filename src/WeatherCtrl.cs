@@ -726,7 +726,13 @@ namespace WindAlarm
 			try {
 				// Loading the .xml also resolves the &data; entity, so every reading in the .data
 				// file is part of the transform input.
-				XPathDocument docXml	= new XPathDocument( strXmlPath );
+				XmlReaderSettings xSettings	= new XmlReaderSettings();
+				xSettings.DtdProcessing		= DtdProcessing.Parse;
+				xSettings.XmlResolver		= new XmlUrlResolver();
+				XPathDocument docXml;
+				using( XmlReader xReader = XmlReader.Create( strXmlPath, xSettings ) ) {
+					docXml				= new XPathDocument( xReader );
+				}
 				XslCompiledTransform xTran	= new XslCompiledTransform();
 				xTran.Load( strXslFilename );
 
