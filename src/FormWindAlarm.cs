@@ -833,6 +833,9 @@ namespace WindAlarm {
         }
 
         protected override void OnLoad (EventArgs e) {
+            // Mono raises Load again when a change of ShowInTaskbar recreates the handle.
+            if (bIsLoaded)
+                return;
             if (!this.DesignMode) {
                 IntPtr sysMenu = GetSystemMenu(this.Handle, 0);
                 AppendMenu(sysMenu, MF_SEPARATOR, 0, null);

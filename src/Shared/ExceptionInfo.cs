@@ -126,10 +126,14 @@ namespace Shared.Tools.AppError
 					MessageBox.Show(exc.Message, info.Application, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 			}
-			if (chkRestart.Visible && chkRestart.Checked)
-				System.Windows.Forms.Application.Restart();
-			else if (UnhandledException)
-				Environment.Exit(1);
+			// A restart starts a new instance with the same arguments and ends this one.
+			bool restart = chkRestart.Visible && chkRestart.Checked;
+			if (restart) {
+				string[] args = Environment.GetCommandLineArgs();
+				System.Diagnostics.Process.Start(System.Windows.Forms.Application.ExecutablePath, string.Join(" ", args, 1, args.Length - 1));
+			}
+			if (restart || UnhandledException)
+				Environment.Exit(restart ? 0 : 1);
 		}
 	}
 }
