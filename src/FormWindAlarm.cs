@@ -171,6 +171,8 @@ namespace WindAlarm {
         /// </summary>
         protected override void Dispose (bool disposing) {
             if (disposing) {
+                // Mono's NotifyIcon ignores the container, so the tray icon is disposed here.
+                notifyIcon.Dispose();
                 if (components != null) {
                     components.Dispose();
                 }

@@ -241,8 +241,9 @@ namespace WindAlarm
 					double vis = 0;
 					if(f[4] == "/")
 					{
-						// For example, "1 1/2SM" gives 1 + 1 / 2 = 1.5.
-						vis = Convert.ToDouble(f[2]) + Convert.ToDouble(f[3]) / Convert.ToDouble(f[5]);
+						// For example, "1 1/2SM" gives 1 + 1 / 2 = 1.5. "1/2SM" has no whole-mile
+						// part, which counts as 0.
+						vis = Convert.ToDouble("0" + f[2]) + Convert.ToDouble(f[3]) / Convert.ToDouble(f[5]);
 					}
 					else
 					{

@@ -659,10 +659,11 @@ namespace WindAlarm
 			//	DATA
 			string filename		= Path.Combine(hitoryDataDirectory, metar.StationId + ".data");
 
-			// Appends only when the report is newer than the file's creation time. That creation
-			// time is then set to the report time below, so it acts as a marker for the last saved
-			// reading and repeated polling doesn't store the same reading twice.
-			if( !File.Exists(filename) || metar.TimeMetar > File.GetCreationTime(filename)) {
+			// Appends only when the report is newer than the file's last write time. That time is
+			// then set to the report time below, so it acts as a marker for the last saved
+			// reading and repeated polling doesn't store the same reading twice. (Mono cannot set
+			// a file's creation time.)
+			if( !File.Exists(filename) || metar.TimeMetar > File.GetLastWriteTime(filename)) {
 				//	wetterdaten speichern
 				XmlTextWriter xwrMetarDest	= new XmlTextWriter( File.AppendText( filename) );
 				xwrMetarDest.WriteStartElement("data");
@@ -707,7 +708,7 @@ namespace WindAlarm
 				xwrMetarDest.Close();
 				// Stores the time of the last saved report for the check above. Without it, every
 				// call with an unchanged report would append another copy.
-				File.SetCreationTime( filename, metar.TimeMetar );
+				File.SetLastWriteTime( filename, metar.TimeMetar );
 			}
 		}
 
