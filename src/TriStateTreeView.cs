@@ -1,43 +1,29 @@
 using System;
-using System.Collections;
 using System.Windows.Forms;
 
 namespace WindAlarm
 {
 	/// <summary>
-	/// A tree view with a check box on each node and a third, indeterminate state. Checking a node
-	/// by click or by SetChecked raises BeforeCheck, whose cancel holds, and AfterCheck.
+	/// A tree view with a check box on each node. Checking a node by click or by SetChecked raises
+	/// BeforeCheck, whose cancel holds, and AfterCheck.
 	/// </summary>
 	public class TriStateTreeView : TreeView
 	{
 		public enum CheckState { Unchecked, Checked, Indeterminate }
-
-		/// <summary>
-		/// Nodes in the indeterminate state. They show an empty box.
-		/// </summary>
-		private Hashtable indeterminate = new Hashtable();
 
 		public TriStateTreeView() {
 			CheckBoxes = true;
 		}
 
 		public CheckState GetChecked(TreeNode node) {
-			if (indeterminate.Contains(node))
-				return CheckState.Indeterminate;
 			return node.Checked ? CheckState.Checked : CheckState.Unchecked;
 		}
 
+		/// <summary>
+		/// Indeterminate shows, like Unchecked, an empty box.
+		/// </summary>
 		public void SetChecked(TreeNode node, CheckState state) {
 			node.Checked = (state == CheckState.Checked);
-			if (state == CheckState.Indeterminate && !node.Checked)
-				indeterminate[node] = node;
-			else
-				indeterminate.Remove(node);
-		}
-
-		protected override void OnAfterCheck(TreeViewEventArgs e) {
-			indeterminate.Remove(e.Node);
-			base.OnAfterCheck(e);
 		}
 
 		/// <summary>

@@ -19,11 +19,8 @@ namespace Shared.Tools.Mail
 			"MAPI_E_MESSAGE_IN_USE", "MAPI_E_NETWORK_FAILURE", "MAPI_E_INVALID_EDITFIELDS",
 			"MAPI_E_INVALID_RECIPS", "MAPI_E_NOT_SUPPORTED" };
 
-		public readonly int Error;
-
 		public MapiException(int error)
 			: base("MAPI error " + error + " (" + ((error >= 0 && error < errorNames.Length) ? errorNames[error] : "unknown") + ")") {
-			Error = error;
 		}
 	}
 
