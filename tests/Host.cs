@@ -224,6 +224,9 @@ namespace WindAlarm.Tests {
                 File.Delete(f);
         }
 
+        /// <summary>Config element that turns the alarm off.</summary>
+        public const string NoAlarm = "<WindspeedAlarm>0</WindspeedAlarm>";
+
         /// <summary>Writes the config file: the stations and extra elements (XML text).</summary>
         public static void Config(string[] stations, string extra = "") {
             var sb = new StringBuilder("<ApplicationSettings>" + extra + "<Stations>");
@@ -261,11 +264,8 @@ namespace WindAlarm.Tests {
                 foreach (Form f in Application.OpenForms)
                     made.Add(f);
                 made.AddRange(answered);
-                foreach (Control c in made) {
-                    if (c is FormWindAlarm) // Mono's NotifyIcon ignores the container it is given
-                        Get<NotifyIcon>(c, "notifyIcon").Dispose();
+                foreach (Control c in made)
                     c.Dispose();
-                }
                 made.Clear();
                 answered.Clear();
             });

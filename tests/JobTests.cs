@@ -14,7 +14,6 @@ using static WindAlarm.Tests.Host;
 namespace WindAlarm.Tests {
     [Collection("app")]
     public class JobTests {
-        const string NoAlarm = "<WindspeedAlarm>0</WindspeedAlarm>";
 
         static TreeNode Node(FormWindAlarm f, string id) {
             return Get<TriStateTreeView>(f, "tvStations").Nodes.Find(id, true).Single();

@@ -11,7 +11,6 @@ using static WindAlarm.Tests.Host;
 namespace WindAlarm.Tests {
     [Collection("app")]
     public class RuleTests {
-        const string NoAlarm = "<WindspeedAlarm>0</WindspeedAlarm>";
 
         [Fact]
         public void Metar_WindUnitsDirectionsAndGusts() {
