@@ -2,6 +2,7 @@
 # Starts WindAlarm under Mono with the stand-ins of stubs/: builds the program and the native
 # stand-ins, serves stubs/noaa on 127.0.0.1 as NOAA's report server, points the program's
 # NoaaMetarUrl setting at it, and runs WindAlarm.exe with the arguments given (e.g. -lang=de).
+# The server lives as long as a WindAlarm.exe of the output folder runs, restarts included.
 set -e
 cd "$(dirname "$0")"
 ROOT=$(pwd)
@@ -15,3 +16,4 @@ NOAA=$!
 trap 'kill $NOAA 2>/dev/null' EXIT
 cd "$OUT"
 MONO_IOMAP=all LD_LIBRARY_PATH="$ROOT/stubs/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" PATH="$ROOT/stubs:$PATH" mono WindAlarm.exe "$@"
+while pgrep -f "$OUT/WindAlarm.exe" >/dev/null; do sleep 5; done

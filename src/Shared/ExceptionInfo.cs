@@ -132,8 +132,14 @@ namespace Shared.Tools.AppError
 				string[] args = Environment.GetCommandLineArgs();
 				System.Diagnostics.Process.Start(System.Windows.Forms.Application.ExecutablePath, string.Join(" ", args, 1, args.Length - 1));
 			}
-			if (restart || UnhandledException)
+			if (restart || UnhandledException) {
+				// The other forms are disposed first: under Mono a tray icon left to the finalizer
+				// at exit hangs or crashes the ending process.
+				for (int i = System.Windows.Forms.Application.OpenForms.Count - 1; i >= 0; i--)
+					if (System.Windows.Forms.Application.OpenForms[i] != this)
+						System.Windows.Forms.Application.OpenForms[i].Dispose();
 				Environment.Exit(restart ? 0 : 1);
+			}
 		}
 	}
 }
