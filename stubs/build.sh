@@ -1,17 +1,11 @@
 #!/bin/sh
 # Builds the C stand-ins for the Windows DLLs WindAlarm calls (user32, winmm, mapi32)
-# into lib<name>.so in the folder given as $1 (default stubs/bin in the repo).
-# Use with: LD_LIBRARY_PATH=<that folder> mono WindAlarm.exe
+# into stubs/bin/lib<name>.so.
+# Use with: LD_LIBRARY_PATH=stubs/bin mono WindAlarm.exe
 set -e
-case "${1:-}" in
-    "") OUT= ;;
-    /*) OUT=$1 ;;
-    *)  OUT=$(pwd)/$1 ;;
-esac
 cd "$(dirname "$0")/.."
-OUT=${OUT:-stubs/bin}
-mkdir -p "$OUT"
+mkdir -p stubs/bin
 for name in user32 winmm mapi32; do
-    gcc -shared -fPIC -O2 -o "$OUT/lib$name.so" "stubs/$name.c"
+    gcc -shared -fPIC -O2 -o "stubs/bin/lib$name.so" "stubs/$name.c"
 done
-echo "built $OUT/lib{user32,winmm,mapi32}.so"
+echo "built stubs/bin/lib{user32,winmm,mapi32}.so"

@@ -12,7 +12,6 @@
  * folder or file cannot be made or written. */
 #define _POSIX_C_SOURCE 200809L
 #include <errno.h>
-#include <fcntl.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -70,7 +69,6 @@ uint32_t MAPISendMail(uintptr_t session, uintptr_t uiParam, MapiMessage *msg,
     const char *dir = getenv("WINDALARM_OUTBOX");
     char path[4096];
     uint32_t i;
-    int fd = -1, tries;
     FILE *f;
 
     (void)session; (void)uiParam; (void)flags; (void)reserved;
@@ -83,18 +81,10 @@ uint32_t MAPISendMail(uintptr_t session, uintptr_t uiParam, MapiMessage *msg,
     if (mkdir(dir, 0777) != 0 && errno != EEXIST)
         return MAPI_E_FAILURE;
 
-    for (tries = 0; fd < 0 && tries < 100; tries++) {
-        snprintf(path, sizeof path, "%s/mail-%ld-%ld-%u.txt", dir,
-                 (long)time(NULL), (long)getpid(), counter++);
-        fd = open(path, O_WRONLY | O_CREAT | O_EXCL, 0666);
-        if (fd < 0 && errno != EEXIST)
-            return MAPI_E_FAILURE;
-    }
-    if (fd < 0 || !(f = fdopen(fd, "w"))) {
-        if (fd >= 0)
-            close(fd);
+    snprintf(path, sizeof path, "%s/mail-%ld-%ld-%u.txt", dir,
+             (long)time(NULL), (long)getpid(), counter++);
+    if (!(f = fopen(path, "w")))
         return MAPI_E_FAILURE;
-    }
 
     for (i = 0; i < msg->nRecipCount; i++)
         put_recip(f, &msg->lpRecips[i]);
