@@ -119,6 +119,10 @@ namespace WindAlarm {
         [DllImport("winmm.dll", EntryPoint="PlaySound", CharSet=CharSet.Auto)]
         public static extern int PlaySoundMem(byte[] pszSound, int hmod, int flags);
 
+        // The buffer of the last sound played from memory stays pinned until the next one replaces
+        // it, so the collector cannot move it while asynchronous playback reads it.
+        private static GCHandle soundBufferHandle;
+
         public static void PlayAudioFromRes(Assembly assembly, string filename) {
             // Resources are named "<assembly name>.<path with dots>". A missing resource plays
             // nothing.
@@ -129,7 +133,10 @@ namespace WindAlarm {
                 stream.Read(soundBuffer, 0, soundBuffer.Length);
                 // SND_MEMORY plays from the byte buffer. ASYNC returns at once, and NOWAIT skips
                 // playback if the driver is busy.
+                GCHandle previous = soundBufferHandle;
+                soundBufferHandle = GCHandle.Alloc(soundBuffer, GCHandleType.Pinned);
                 PlaySoundMem(soundBuffer, 0, (int)SoundFlags.SND_ASYNC | (int)SoundFlags.SND_MEMORY | (int)SoundFlags.SND_NOWAIT);
+                if (previous.IsAllocated) previous.Free();
             }
         }
         public static void PlayAudioFromFile(string filename) {
@@ -1053,10 +1060,10 @@ namespace WindAlarm {
                 foreach (WeatherCtrl w in panelWeather.Controls) {
                     w.HistoryDataDirectory = configStoreData ? configStorageDir : string.Empty;
                     // When storing gets enabled or the folder changes, each station's current
-                    // report is written at once to the new location.
+                    // report, if it has one yet, is written at once to the new location.
                     if ((w.Tag != null) && configStoreData) {
                         Metar m = w.Tag as Metar;
-                        if (m != null)
+                        if ((m != null) && m.HasTime)
                             w.SaveData(m);
                     }
                 }
@@ -1233,10 +1240,11 @@ namespace WindAlarm {
                 n = buffer.ToString().IndexOf (".TXT", n + 1);
             }
             for (int i = 0; i < stationlist.Count; i++) {
+                WebResponse webresponse = null;
                 try {
                     string strUrl = NoaaMetarUrl + "decoded/" + stationlist [i].ToString();
                     WebRequest webrequest = CreateWebRequest(strUrl);
-                    WebResponse webresponse = webrequest.GetResponse();
+                    webresponse = webrequest.GetResponse();
                     Stream responsestream = webresponse.GetResponseStream();
                     string stationid = stationlist [i].ToString().Substring (0, 4);
                     string stationplace = string.Empty;
@@ -1291,9 +1299,12 @@ namespace WindAlarm {
                     infolist.Add (stationcountry + "|" + stationplace + "|" + stationid, stationcountry + "|" + stationplace + "|" + stationid + "|" + stationlat + "|" + stationlon + "|" + stationalt);
                     streamreader.Close();
                 } catch (Exception) {
+                } finally {
+                    // Closing the response closes its stream too, also when a station failed.
+                    if (webresponse != null) webresponse.Close();
                 }
             }
-            string prevCountry = string.Empty;
+            string prevCountry = null;
             // The list is written to the working directory, not the startup folder, under a
             // different name from the stations.xml that FillTreeViewStations reads.
             XmlTextWriter xmlwriter = new XmlTextWriter(@"stations_neu.xml", System.Text.Encoding.Default);
@@ -1325,7 +1336,7 @@ namespace WindAlarm {
                 xmlwriter.WriteEndElement();
             }   
             // Closes the last open <country>, then <area> and <wasx>.
-            if (prevCountry != string.Empty) xmlwriter.WriteEndElement();
+            if (prevCountry != null) xmlwriter.WriteEndElement();
             xmlwriter.WriteEndElement();
             xmlwriter.WriteEndElement();
             xmlwriter.WriteEndDocument();
@@ -1726,6 +1737,7 @@ namespace WindAlarm {
                     }
                 }
             }
+            subKey.Close();
             // Nothing is shown unless at least one station newly crossed the limit in this pass.
             if (!bNoMsgWrite) {
                 switch (configAction) {
@@ -1881,7 +1893,7 @@ namespace WindAlarm {
                 XmlNodeList xmlCountries = xmlArea.SelectNodes ("windalarm:country", nsmgr);
                 int j = 0;
                 foreach (XmlNode xmlCountry in xmlCountries) {
-                    i++;
+                    j++;
                     XmlElement xmlCountryName = xmlCountry ["name"];
                     String sCountryName = "Country " + j.ToString();
                     if ((xmlCountryName != null) && (xmlCountryName.InnerText != ""))

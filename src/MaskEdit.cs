@@ -217,8 +217,8 @@ namespace WindAlarm
 					if(this.PressInValidChar!=null) PressInValidChar(this,new MaskEditPressCharEventArgs(e.KeyChar));
 					if(m_ConvertCase && char.IsUpper(e.KeyChar))
 					{
-						if(m_InValidChars.IndexOf(char.ToUpper(e.KeyChar))==-1 || 
-							(m_ValidChars!="" && m_ValidChars.IndexOf(char.ToUpper(e.KeyChar))!=-1))
+						if(m_InValidChars.IndexOf(char.ToLower(e.KeyChar))==-1 && 
+							(m_ValidChars=="" || m_ValidChars.IndexOf(char.ToLower(e.KeyChar))!=-1))
 						{
 							// Returning with e.Handled left false lets the character be inserted,
 							// and TextChange then swaps its case.
@@ -229,8 +229,8 @@ namespace WindAlarm
 					m_DoConversion=false;
 					if(m_ConvertCase && char.IsLower(e.KeyChar))
 					{
-						if(m_InValidChars.IndexOf(char.ToUpper(e.KeyChar))==-1 || 
-							(m_ValidChars!="" && m_ValidChars.IndexOf(char.ToUpper(e.KeyChar))!=-1))
+						if(m_InValidChars.IndexOf(char.ToUpper(e.KeyChar))==-1 && 
+							(m_ValidChars=="" || m_ValidChars.IndexOf(char.ToUpper(e.KeyChar))!=-1))
 						{
 							m_DoConversion=true;	
 							return;

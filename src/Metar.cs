@@ -410,7 +410,7 @@ namespace WindAlarm
 			{
 				// Wind speed is converted from knots to km/h by 1.852. For example, T = 0 with 20
 				// kt gives 13.12 - 11.37 * 37.04^0.16 ≈ -7.1, which rounds to -7.
-				double ret = 13.12 + .6215*Temperature - 11.37*Math.Pow((WindSpeed*1.852),0.16) + .4275*Temperature*Math.Pow((WindSpeed*1.852),0.16);               
+				double ret = 13.12 + .6215*Temperature - 11.37*Math.Pow((WindSpeed*1.852),0.16) + .3965*Temperature*Math.Pow((WindSpeed*1.852),0.16);               
 				TemperatureWindChill = Convert.ToDouble(decimal.Round(Convert.ToDecimal(ret), 0, MidpointRounding.AwayFromZero));
 			}
 
@@ -444,7 +444,7 @@ namespace WindAlarm
 			return Regex.IsMatch(input_string, pattern, RegexOptions.IgnoreCase);
 		}		
 		/// <summary>
-		/// 0.5114 is metres per second per knot. For example, 10 MPS gives 19.55 kt, and 36 KMH
+		/// 0.5144 is metres per second per knot. For example, 10 MPS gives 19.44 kt, and 36 KMH
 		/// gives the same. Any other unit returns -1.
 		/// </summary>
 		public double ConvertWindspeedToKnots(double val, string unit)
@@ -452,8 +452,8 @@ namespace WindAlarm
 			switch(unit)
 			{
 				case "KT": return val;
-				case "MPS": return val / 0.5114;
-				case "KMH": return val / 3.6 / 0.5114;
+				case "MPS": return val / 0.5144;
+				case "KMH": return val / 3.6 / 0.5144;
 				case "MIH": return val / 1.1508 / 0.5114;
 				default: return -1;
 			}

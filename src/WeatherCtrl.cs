@@ -644,12 +644,13 @@ namespace WindAlarm
 				swXml.WriteLine("]>");
 				swXml.WriteLine("<station>");
 				swXml.WriteLine("<id>");
-				// Removing angle brackets stops the id and name from breaking the hand-written
-				// XML. The id is also used in the entity declaration and in file names.
+				// Removing angle brackets (and escaping '&' in the name) stops the id and name from
+				// breaking the hand-written XML. The id is also used in the entity declaration and in
+				// file names.
 				swXml.WriteLine( metar.StationId.Replace("<", "").Replace(">", "") );
 				swXml.WriteLine("</id>");
 				swXml.WriteLine("<name>");
-				swXml.WriteLine(metar.StationName.Replace("<", "").Replace(">", "") );
+				swXml.WriteLine(metar.StationName.Replace("&", "&amp;").Replace("<", "").Replace(">", "") );
 				swXml.WriteLine("</name>");
 				swXml.WriteLine("&data;");
 				swXml.WriteLine("</station>");
@@ -693,7 +694,7 @@ namespace WindAlarm
 				if( !double.IsNaN(metar.Pressure) )			xwrMetarDest.WriteElementString("Pressure",					metar.Pressure.ToString(CultureInfo.InvariantCulture) );
 				if( !double.IsNaN(metar.TemperatureDewPoint) )	xwrMetarDest.WriteElementString("DewPoint",				metar.TemperatureDewPoint.ToString(CultureInfo.InvariantCulture) );
 				if( !double.IsNaN(metar.TemperatureWindChill) )	xwrMetarDest.WriteElementString("WindChill",			metar.TemperatureWindChill.ToString(CultureInfo.InvariantCulture) );
-				if( metar.WindDirectionText.Length>0 )		xwrMetarDest.WriteElementString("Remarks",					metar.Remarks );
+				if( metar.Remarks.Length>0 )				xwrMetarDest.WriteElementString("Remarks",					metar.Remarks );
 
 				if( metar.Coded.Length>0 ) {
 					xwrMetarDest.WriteStartElement("metar");
@@ -741,9 +742,9 @@ namespace WindAlarm
 				// The XSL stylesheet is passed the chosen day as a yyyy-MM-dd string.
 				xArg.AddParam( "date", "", dt.ToString("yyyy-MM-dd") );
 
-				XmlTextWriter xwr		= new XmlTextWriter( strHtmlFilename, null );
-				xTran.Transform( docXml, xArg, xwr );
-				xwr.Close();
+				using( XmlTextWriter xwr = new XmlTextWriter( strHtmlFilename, null ) ) {
+					xTran.Transform( docXml, xArg, xwr );
+				}
 
 				ProcessStartInfo procStartInfo	= new ProcessStartInfo();
 				procStartInfo.Verb				= "open";

@@ -309,13 +309,14 @@ namespace WindAlarm.Tests {
         [Fact]
         public void J11_History_StoredOncePerNewReport() {
             string dir = Path.Combine(Temp, "history11");
-            var f = Form(new[] { "EDHK" }, NoAlarm);
+            var f = Form(new[] { "EDHK", "EKBI" }, NoAlarm); // EKBI has no report
             Ui(() => Click(f, "btnRefresh_Click"));
             Ui(() => {
                 Get<TextBox>(f, "edtStorageDir").Text = dir;
                 Get<CheckBox>(f, "chkStoreData").Checked = true; // stores the current report at once
             });
             Assert.Equal(1, Records(dir, "EDHK"));
+            Assert.Equal(0, Records(dir, "EKBI"));
             Assert.Contains("EDHK 141150Z 27026G38KT", File.ReadAllText(Path.Combine(dir, "EDHK.data")));
             Assert.Contains("Kiel-Holtenau", File.ReadAllText(Path.Combine(dir, "EDHK.xml")));
             Assert.Contains("<StoreData>1</StoreData>", File.ReadAllText(ConfigFile));
@@ -391,16 +392,19 @@ namespace WindAlarm.Tests {
         public void J16_ReceiveStationList_WritesStationsNeu() {
             var f = Form(new[] { "EDDH" }, NoAlarm);
             string cwd = Environment.CurrentDirectory, dir = Path.Combine(Temp, "receive");
+            string nocountry = Path.Combine(Root, "stubs", "noaa", "decoded", "ZZZZ.TXT"); // no country
             Directory.CreateDirectory(dir);
             try {
+                File.WriteAllText(nocountry, "Anywhere, (ZZZZ) 00-00N 000-00E 0M\n");
                 Environment.CurrentDirectory = dir;
                 Assert.Empty(Ui(() => Click(f, "btnReceiveStationList_Click")));
             } finally {
                 Environment.CurrentDirectory = cwd;
+                File.Delete(nocountry);
             }
             var doc = new XmlDocument();
             doc.Load(Path.Combine(dir, "stations_neu.xml"));
-            Assert.Equal(new[] { "EKCH", "EDDW", "EDDH", "EDHK", "EHAM", "EHRD" },
+            Assert.Equal(new[] { "ZZZZ", "EKCH", "EDDW", "EDDH", "EDHK", "EHAM", "EHRD" },
                 doc.SelectNodes("/wasx/area/country/station/code").Cast<XmlNode>().Select(n => n.InnerText));
             var kiel = (XmlElement)doc.SelectSingleNode("//station[code='EDHK']");
             Assert.Equal("Germany", kiel.ParentNode["name"].InnerText);

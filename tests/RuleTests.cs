@@ -18,10 +18,10 @@ namespace WindAlarm.Tests {
             Assert.Equal(new object[] { "EDDH", 270.0, "W", 18.0, 28.0 }, new object[] { m.StationId, m.WindDirectionDeg, m.WindDirectionText, m.WindSpeed, m.WindGusts });
             m = new Metar("UUEE 141150Z 09010MPS CAVOK");
             Assert.Equal("E", m.WindDirectionText);
-            Assert.Equal(10 / 0.5114, m.WindSpeed, 6);
+            Assert.Equal(10 / 0.5144, m.WindSpeed, 6);
             m = new Metar("LEMD 141150Z 18036G54KMH 190V250");
-            Assert.Equal(36 / 3.6 / 0.5114, m.WindSpeed, 6);
-            Assert.Equal(54 / 3.6 / 0.5114, m.WindGusts, 6);
+            Assert.Equal(36 / 3.6 / 0.5144, m.WindSpeed, 6);
+            Assert.Equal(54 / 3.6 / 0.5144, m.WindGusts, 6);
             Assert.Equal(new[] { 190.0, 250.0 }, new[] { m.WindDirectionBegin, m.WindDirectionEnd });
             m = new Metar("EDDW 141150Z VRB03KT 6000");
             Assert.Equal(new object[] { -1.0, "VRB", 3.0, double.NaN }, new object[] { m.WindDirectionDeg, m.WindDirectionText, m.WindSpeed, m.WindGusts });
@@ -54,6 +54,7 @@ namespace WindAlarm.Tests {
             Assert.Equal(53, m.Humidity);
             Assert.True(double.IsNaN(m.TemperatureWindChill)); // above 10 °C
             Assert.Equal(-7, new Metar("EDDH 141150Z 36020KT 00/M03").TemperatureWindChill);
+            Assert.Equal(-20, new Metar("EDDH 141150Z 36020KT M10/M15").TemperatureWindChill);
             Assert.True(double.IsNaN(new Metar("EDDH 141150Z 36003KT 00/M03").TemperatureWindChill));
             m = new Metar("EDDW 141150Z 24010KT 6000 BR 06/05 RMK Q0999 9999");
             Assert.True(double.IsNaN(m.Pressure));
@@ -196,6 +197,13 @@ namespace WindAlarm.Tests {
                 Assert.True(handled(' '));
                 Assert.False(handled('7'));
                 Assert.False(handled('\b'));
+                e.ConvertCase = true; // a letter passes when its converted case is valid
+                e.ValidChars = "abc";
+                Assert.False(handled('A'));
+                Assert.True(handled('X'));
+                e.ValidChars = "ABC";
+                Assert.False(handled('b'));
+                Assert.True(handled('x'));
             });
         }
 
