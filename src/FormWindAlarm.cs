@@ -131,10 +131,10 @@ namespace WindAlarm {
                 byte[] soundBuffer = new byte[stream.Length];
                 // A single Read is assumed to return the whole resource.
                 stream.Read(soundBuffer, 0, soundBuffer.Length);
-                // SND_MEMORY plays from the byte buffer. ASYNC returns at once, and NOWAIT skips
-                // playback if the driver is busy.
                 GCHandle previous = soundBufferHandle;
                 soundBufferHandle = GCHandle.Alloc(soundBuffer, GCHandleType.Pinned);
+                // SND_MEMORY plays from the byte buffer. ASYNC returns at once, and NOWAIT skips
+                // playback if the driver is busy.
                 PlaySoundMem(soundBuffer, 0, (int)SoundFlags.SND_ASYNC | (int)SoundFlags.SND_MEMORY | (int)SoundFlags.SND_NOWAIT);
                 if (previous.IsAllocated) previous.Free();
             }
