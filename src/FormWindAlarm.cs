@@ -153,7 +153,7 @@ namespace WindAlarm {
 
         private int                 configUpdateMode            = 0;
         private int                 configUpdateInterval        = 10;
-        private bool                initialzing                 = true;
+        private bool                initializing                 = true;
         private bool                configStoreData             = false;
         private System.Drawing.Size szNormal = new System.Drawing.Size (0, 0);
         private System.Drawing.Point ptNormal = new System.Drawing.Point (0, 0);
@@ -1433,7 +1433,7 @@ namespace WindAlarm {
                 szNormal = new System.Drawing.Size (this.Width, this.Height);
 				ptNormal = new System.Drawing.Point (this.Location.X, this.Location.Y);
                 this.WindowState = FormWindowState.Minimized; 
-                if ((tabControl.SelectedIndex == 1) && !initialzing)
+                if ((tabControl.SelectedIndex == 1) && !initializing)
                     RefreshWeatherCtrls (RefreshWeatherMode.New);
                 bDoShowHide = false;
             }
@@ -1477,7 +1477,7 @@ namespace WindAlarm {
             // HideApplication does.
             if ((WindowState == FormWindowState.Minimized) && !bDoShowHide) {
 				Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
-				if ((tabControl.SelectedIndex == 1) && !initialzing)
+				if ((tabControl.SelectedIndex == 1) && !initializing)
 					RefreshWeatherCtrls (RefreshWeatherMode.New);
             }
             else {
@@ -1855,7 +1855,7 @@ namespace WindAlarm {
             timerUpdate.Stop();
             // After the first tick the form no longer counts as starting up, so tab changes and
             // minimizing may trigger refreshes.
-            initialzing = false;
+            initializing = false;
             // Interval mode reloads every station. Auto mode reloads only stations whose report is
             // older than 25 minutes.
             RefreshWeatherCtrls (configUpdateMode == (int)UpdateMode.Interval ? RefreshWeatherMode.All : RefreshWeatherMode.Expired);
@@ -1977,7 +1977,7 @@ namespace WindAlarm {
         private void btnRefresh_Click (object sender, EventArgs e) {
             // A manual refresh restarts the schedule from now.
             timerUpdate.Stop();
-            initialzing = false;
+            initializing = false;
             RefreshWeatherCtrls (RefreshWeatherMode.All);
             UpdateTimerInterval();
             timerUpdate.Start();            
@@ -1985,7 +1985,7 @@ namespace WindAlarm {
 
         private void tabControl_SelectedIndexChanged (object sender, EventArgs e) {
             // Returning to the Wind tab loads stations that do not yet have a valid report.
-            if ((tabControl.SelectedIndex == 0) && !initialzing)
+            if ((tabControl.SelectedIndex == 0) && !initializing)
                 RefreshWeatherCtrls (RefreshWeatherMode.New);
         }
 

@@ -90,14 +90,14 @@ namespace WindAlarm
 		/// An empty directory hides the history icon, so no report can be asked for without a log
 		/// location.
 		/// </summary>
-		private string hitoryDataDirectory = string.Empty;
+		private string historyDataDirectory = string.Empty;
 		public string HistoryDataDirectory {
 			get {
-				return hitoryDataDirectory;
+				return historyDataDirectory;
 			}
 			set {
-				hitoryDataDirectory = value;
-				picHistory.Visible = !string.IsNullOrEmpty(hitoryDataDirectory);
+				historyDataDirectory = value;
+				picHistory.Visible = !string.IsNullOrEmpty(historyDataDirectory);
 			}
 		}
 		private string stationCode = string.Empty;
@@ -630,13 +630,13 @@ namespace WindAlarm
 
 		public  void	SaveData( Metar metar ) {
 			//	Ordner anlegen
-			if( !Directory.Exists(hitoryDataDirectory) ) {
-				Directory.CreateDirectory(hitoryDataDirectory);
+			if( !Directory.Exists(historyDataDirectory) ) {
+				Directory.CreateDirectory(historyDataDirectory);
 			}
 
 			//	XML
-			if( !File.Exists(Path.Combine(hitoryDataDirectory, metar.StationId + ".xml")) ) {
-				StreamWriter swXml	= File.CreateText( Path.Combine(hitoryDataDirectory, metar.StationId + ".xml"));
+			if( !File.Exists(Path.Combine(historyDataDirectory, metar.StationId + ".xml")) ) {
+				StreamWriter swXml	= File.CreateText( Path.Combine(historyDataDirectory, metar.StationId + ".xml"));
 				swXml.WriteLine("<?xml version=\"1.0\"?>");
 				swXml.WriteLine("<!DOCTYPE weatherlog [");
 				swXml.WriteLine("<!ENTITY data");
@@ -658,7 +658,7 @@ namespace WindAlarm
 			}
 
 			//	DATA
-			string filename		= Path.Combine(hitoryDataDirectory, metar.StationId + ".data");
+			string filename		= Path.Combine(historyDataDirectory, metar.StationId + ".data");
 
 			// Appends only when the report is newer than the file's last write time. That time is
 			// then set to the report time below, so it acts as a marker for the last saved
