@@ -122,7 +122,7 @@ namespace WindAlarm
 			// Empty input leaves Valid false.
 			if( strMetar==string.Empty ) return;
 			
-			string timeTemp = "";
+			string strWholeMiles = "";
 			Coded = strMetar;
 			string[] strParts = Coded.Split(' ');
 			int iNoElems = strParts.Length;
@@ -234,9 +234,9 @@ namespace WindAlarm
 				{
 					// A lone digit is held as the whole-mile part of a following fraction token,
 					// as in "1 1/2SM".
-					timeTemp = strPart;
+					strWholeMiles = strPart;
 				}
-				else if( ereg("^M?(([0-9]?)[ ]?([0-9])(/?)([0-9]*))SM$", timeTemp + " " + strPart, ref f) ) 
+				else if( ereg("^M?(([0-9]?)[ ]?([0-9])(/?)([0-9]*))SM$", strWholeMiles + " " + strPart, ref f) ) 
 				{ 
 					double vis = 0;
 					if(f[4] == "/")

@@ -768,17 +768,17 @@ namespace WindAlarm
 		private void picRemove_Click(object sender, EventArgs e) {
 			// Deleting is optional. Any answer except Cancel removes the panel, whether or not the
 			// log files were deleted.
-			string strAcmPath			= Path.Combine( HistoryDataDirectory, StationCode + ".data" );
-			string strStatAcmPath		= Path.Combine( HistoryDataDirectory, StationCode + ".xml" );
+			string strDataPath			= Path.Combine( HistoryDataDirectory, StationCode + ".data" );
+			string strXmlPath			= Path.Combine( HistoryDataDirectory, StationCode + ".xml" );
 
-			if( File.Exists( strAcmPath ) ) {
+			if( File.Exists( strDataPath ) ) {
 				DialogResult result = MessageBox.Show(this, resStrings.GetString("ASK_DELETE_DATA"), "WindAlarm", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
 				if(result == DialogResult.Cancel)	return;
 				if(result==DialogResult.Yes) {
 					try {
-						File.Delete( strAcmPath );
-						if( File.Exists( strStatAcmPath ) ) {
-							File.Delete(strStatAcmPath);
+						File.Delete( strDataPath );
+						if( File.Exists( strXmlPath ) ) {
+							File.Delete(strXmlPath);
 						}
 					}catch( Exception ex ) {
 						MessageBox.Show( ex.Message );
