@@ -849,7 +849,7 @@ namespace WindAlarm {
                 IntPtr sysMenu = GetSystemMenu(this.Handle, 0);
                 AppendMenu(sysMenu, MF_SEPARATOR, 0, null);
                 // The id 0x10 must match the one WndProc checks.
-                AppendMenu(sysMenu, 0, 0x10, "Info...");
+                AppendMenu(sysMenu, MF_STRING, 0x10, "Info...");
             }
             Stream iconStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(Assembly.GetExecutingAssembly().GetName().Name + ".res.WindAlarmUnk.ico");
             if (iconStream != null)
@@ -1149,8 +1149,7 @@ namespace WindAlarm {
             string strUrl = NoaaMetarUrl + "decoded/" + station + ".TXT";
             WebRequest webrequest = CreateWebRequest(strUrl);
             WebResponse webresponse = webrequest.GetResponse();
-            Stream responsestream = null;
-            responsestream = webresponse.GetResponseStream();
+            Stream responsestream = webresponse.GetResponseStream();
             StringBuilder weatherInfo = new StringBuilder();
             if (responsestream != null) {
                 Encoding streamencod = System.Text.Encoding.Default;
@@ -1177,8 +1176,7 @@ namespace WindAlarm {
 				string strUrl = NoaaMetarUrl + "stations/" + station + ".TXT";
 				WebRequest webrequest = CreateWebRequest(strUrl);
 				WebResponse webresponse = webrequest.GetResponse();
-				Stream responsestream = null;
-				responsestream = webresponse.GetResponseStream();
+				Stream responsestream = webresponse.GetResponseStream();
 				StringBuilder weatherInfoBuffer = new StringBuilder();
 				if (responsestream != null) {
 					Encoding streamencod = System.Text.Encoding.Default;
@@ -1213,8 +1211,7 @@ namespace WindAlarm {
                 string strUrl = NoaaMetarUrl + "decoded/";
                 WebRequest webrequest = CreateWebRequest(strUrl);
                 WebResponse webresponse = webrequest.GetResponse();
-                Stream responsestream = null;
-                responsestream = webresponse.GetResponseStream();
+                Stream responsestream = webresponse.GetResponseStream();
                 if (responsestream != null) {
                     Encoding streamencod = System.Text.Encoding.Default;
                     StreamReader streamreader = new StreamReader (responsestream, streamencod); 
@@ -1482,9 +1479,9 @@ namespace WindAlarm {
             }
             else {
                 base.OnSizeChanged (e);
-				// 0 is FormWindowState.Normal. Bounds are tracked only in the normal state, so
-				// maximized or minimized sizes never overwrite them.
-				if ((int)WindowState == 0) {
+				// Bounds are tracked only in the normal state, so maximized or minimized sizes
+				// never overwrite them.
+				if (WindowState == FormWindowState.Normal) {
 					this.szNormal = new System.Drawing.Size (this.Width, this.Height);
 					this.ptNormal = new System.Drawing.Point (this.Location.X, this.Location.Y);
 				}
@@ -1509,8 +1506,6 @@ namespace WindAlarm {
         }
 
         private double GeoToDec (double valDeg, double valMin, double valSec) {
-            double result;
-            
             try {
                 if (valDeg < -180.0 || valDeg > 180.0)
                     return 0;
@@ -1521,8 +1516,7 @@ namespace WindAlarm {
                 // The result is unsigned: the degrees are made absolute and the caller adds the
                 // sign from the hemisphere letter. For example, 50-5 gives 50 + (5*60+0)/3600 =
                 // 50.0833. Out-of-range parts return 0 instead of throwing.
-                result = System.Math.Abs (valDeg) + ((double)(valMin * 60 + valSec)) / 3600.0;
-                return result;
+                return System.Math.Abs (valDeg) + (valMin * 60 + valSec) / 3600.0;
             }
             catch {} 
             return 0;
@@ -1535,17 +1529,17 @@ namespace WindAlarm {
             string [] sHorz = sLon.Substring (0, sLon.Length - 1).Split (new char [] {'-'});
             if ((sVert.Length < 1) || (sHorz.Length < 1)) 
                 return PointF.Empty;
-            double lat1 = (sVert.Length >= 1) ? System.Convert.ToDouble (sVert [0].ToString()) : 0;
-            double lat2 = (sVert.Length >= 2) ? System.Convert.ToDouble (sVert [1].ToString()) : 0;
-            double lat3 = (sVert.Length >= 3) ? System.Convert.ToDouble (sVert [2].ToString()) : 0;
+            double lat1 = (sVert.Length >= 1) ? System.Convert.ToDouble (sVert [0]) : 0;
+            double lat2 = (sVert.Length >= 2) ? System.Convert.ToDouble (sVert [1]) : 0;
+            double lat3 = (sVert.Length >= 3) ? System.Convert.ToDouble (sVert [2]) : 0;
             double latD = GeoToDec (lat1, lat2, lat3);
             // South latitudes and west longitudes become negative. The point is returned as (X =
             // longitude, Y = latitude).
             if (sLat.EndsWith ("S")) latD = -latD;
             
-            double lon1 = (sHorz.Length >= 1) ? System.Convert.ToDouble (sHorz [0].ToString()) : 0;
-            double lon2 = (sHorz.Length >= 2) ? System.Convert.ToDouble (sHorz [1].ToString()) : 0;
-            double lon3 = (sHorz.Length >= 3) ? System.Convert.ToDouble (sHorz [2].ToString()) : 0;
+            double lon1 = (sHorz.Length >= 1) ? System.Convert.ToDouble (sHorz [0]) : 0;
+            double lon2 = (sHorz.Length >= 2) ? System.Convert.ToDouble (sHorz [1]) : 0;
+            double lon3 = (sHorz.Length >= 3) ? System.Convert.ToDouble (sHorz [2]) : 0;
             double lonD = GeoToDec (lon1, lon2, lon3);
             if (sLon.EndsWith ("W")) lonD = -lonD;
 
@@ -1570,9 +1564,9 @@ namespace WindAlarm {
                         XmlAttribute attrAlt = xmlNode.Attributes ["alt"];
                         // A value of one character or less, such as an empty attribute, means no
                         // usable position, and the Coordinates keep their default.
-                        if ((attrLat.Value != null) && (attrLat.Value.ToString().Trim().Length > 1)
-                            && (attrLon.Value != null) && (attrLon.Value.ToString().Trim().Length > 1)) {
-                            PointF pos = this.MapPositionFromNoaa (attrLat.Value.ToString(), attrLon.Value.ToString());
+                        if ((attrLat.Value != null) && (attrLat.Value.Trim().Length > 1)
+                            && (attrLon.Value != null) && (attrLon.Value.Trim().Length > 1)) {
+                            PointF pos = this.MapPositionFromNoaa (attrLat.Value, attrLon.Value);
                             m.Coordinates = pos;
                         }
                         wc.Tag = m;
@@ -1610,7 +1604,7 @@ namespace WindAlarm {
         private void AddWeatherCtrlsForCheckedStations (TreeNodeCollection nodes) {
             // Only the call for the root collection clears the panel. Recursive calls for child
             // collections only add controls.
-            if ((object)nodes == (object)tvStations.Nodes)
+            if (nodes == tvStations.Nodes)
                 panelWeather.Controls.Clear();
             if (nodes == null) return;
             if (nodes.Count == 0) return;

@@ -198,7 +198,7 @@ namespace WindAlarm
 					}else{
 						WindDirectionDeg = Convert.ToDouble(f[1]);
 						// For example, 250 / 22.5 = 11.11, which rounds to 11 and gives WSW.
-						WindDirectionText = windDirStrings[(int)Math.Round((double)WindDirectionDeg/22.5)];
+						WindDirectionText = windDirStrings[(int)Math.Round(WindDirectionDeg/22.5)];
 					}
 					WindSpeed = ConvertWindspeedToKnots(Convert.ToDouble(f[2]),f[4]);
 					// An absent gust group comes back from ereg as "", not null.
@@ -426,8 +426,7 @@ namespace WindAlarm
 			if (!Regex.IsMatch(input_string, pattern, RegexOptions.IgnoreCase)) {
 				return false;
 			}
-			Match m;
-			m = Regex.Match(input_string, pattern, RegexOptions.IgnoreCase);
+			Match m = Regex.Match(input_string, pattern, RegexOptions.IgnoreCase);
 			// Groups that took no part in the match are stored as "", never null, and index 0
 			// holds the whole match.
 			strregs = new string[m.Groups.Count];
