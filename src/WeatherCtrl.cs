@@ -108,7 +108,6 @@ namespace WindAlarm
 		/// </summary>
 		private System.ComponentModel.IContainer components = null;
 
-		#region Component Designer generated code
 		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
@@ -330,8 +329,6 @@ namespace WindAlarm
             this.PerformLayout();
 
 		}
-		#endregion
-
 		#endregion
 
 		private void lblStation_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {

@@ -1,4 +1,4 @@
-// One test per job of JOBS.md, each going through the program's own handlers.
+// One test per job the program offers, each going through the program's own handlers.
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -62,7 +62,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J01_Start_MainBringsUpTheWindowAndGermanStrings() {
+        public void Start_MainBringsUpTheWindowAndGermanStrings() {
             // One station saved, so the main window (known by its size) is the only one.
             string size = MainSize(Form(new[] { "EDHK" }, NoAlarm));
             string cfg = Directory.CreateDirectory(Path.Combine(Temp, "child", "WindAlarm", "WindAlarm")).FullName;
@@ -87,7 +87,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J02_StationTree_FilledFromStationsXml_ExitWithoutIt() {
+        public void StationTree_FilledFromStationsXml_ExitWithoutIt() {
             var f = Form(new string[0], NoAlarm);
             var doc = new XmlDocument();
             doc.Load(Path.Combine(Out, "stations.xml"));
@@ -121,7 +121,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J03_PickStations_PanelConfigAndNextStart() {
+        public void PickStations_PanelConfigAndNextStart() {
             var f = Form(new string[0], NoAlarm);
             Assert.Contains(Loaded, d => d.Contains(Str("MSG_SELECTSTATION")));
             Assert.Same(Get<TabPage>(f, "tabPageStations"), Ui(() => Get<TabControl>(f, "tabControl").SelectedTab));
@@ -139,7 +139,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J04_Search_SelectsTheStationFound() {
+        public void Search_SelectsTheStationFound() {
             var f = Form(new string[0], NoAlarm);
             var shown = Ui(() => {
                 Get<TextBox>(f, "edtSearchStation").Text = "FUHLS";
@@ -150,7 +150,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J05_Refresh_ShowsReportsStatusAndErrors() {
+        public void Refresh_ShowsReportsStatusAndErrors() {
             var f = Form(new[] { "EKBI", "EDHK" }, NoAlarm);
             Ui(() => Click(f, "btnRefresh_Click"));
             Ui(() => {
@@ -167,7 +167,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J06_Timer_TickRefreshesAndSchedulesNextUpdate() {
+        public void Timer_TickRefreshesAndSchedulesNextUpdate() {
             var f = Form(new[] { "EDHK" }, NoAlarm + "<UpdateMode>1</UpdateMode><UpdateInterval>7</UpdateInterval>");
             Ui(() => Click(f, "timerUpdate_Tick"));
             Ui(() => {
@@ -183,7 +183,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J07_TrayIcon_TooltipDoubleClickAndMenu() {
+        public void TrayIcon_TooltipDoubleClickAndMenu() {
             var f = Form(new[] { "EDDH", "EDHK" }, NoAlarm);
             Ui(() => Click(f, "btnRefresh_Click"));
             Assert.Equal("W (270°) 26kts(38) Kiel-Holtenau", Ui(() => Get<NotifyIcon>(f, "notifyIcon").Text));
@@ -214,7 +214,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J08_Alarm_EachAction() {
+        public void Alarm_EachAction() {
             string bin = Path.Combine(Temp, "bin"), args = Path.Combine(Temp, "shutdown.args");
             Directory.CreateDirectory(bin);
             File.WriteAllText(Path.Combine(bin, "shutdown.exe"), "#!/bin/sh\necho \"$@\" > " + args + "\n");
@@ -255,7 +255,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J09_ConfigTab_SavedOnLeaveAndOnClose() {
+        public void ConfigTab_SavedOnLeaveAndOnClose() {
             var f = Form(new[] { "EDDH" }, NoAlarm);
             Ui(() => {
                 Get<TextBox>(f, "edtWindspeedAlarm").Text = "22";
@@ -277,7 +277,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J10_Autostart_FirstRunQuestionAndCheckbox() {
+        public void Autostart_FirstRunQuestionAndCheckbox() {
             using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\WindAlarm"))
                 k.DeleteValue("FirstRun", false);
             string lnk = Path.Combine(AutostartDir, "WindAlarm.lnk");
@@ -307,7 +307,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J11_History_StoredOncePerNewReport() {
+        public void History_StoredOncePerNewReport() {
             string dir = Path.Combine(Temp, "history11");
             var f = Form(new[] { "EDHK", "EKBI" }, NoAlarm); // EKBI has no report
             Ui(() => Click(f, "btnRefresh_Click"));
@@ -325,7 +325,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J12_HistoryReport_ChosenDayToHtml() {
+        public void HistoryReport_ChosenDayToHtml() {
             string dir = Path.Combine(Temp, "history12");
             DateTime today = DateTime.Now.Date;
             var w = Ui(() => Keep(new WeatherCtrl { HistoryDataDirectory = dir }));
@@ -346,7 +346,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J13_RemovePanel_AsksThenRemoves() {
+        public void RemovePanel_AsksThenRemoves() {
             string dir = Path.Combine(Temp, "history13");
             var f = Form(new[] { "EDHK" }, NoAlarm + "<StoreData>1</StoreData><StorageDir>" + dir + "</StorageDir>");
             Ui(() => Click(f, "btnRefresh_Click"));
@@ -362,7 +362,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J14_StationLink_CoversNameWhenPositionKnown() {
+        public void StationLink_CoversNameWhenPositionKnown() {
             var f = Form(new[] { "EDHK" }, NoAlarm);
             Ui(() => {
                 WeatherCtrl w = Panels(f)[0];
@@ -375,7 +375,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J15_About_FromMenuButtonAndSystemMenu() {
+        public void About_FromMenuButtonAndSystemMenu() {
             Config(new string[0], NoAlarm);
             var shown = RunMain("", f => {
                 Click(f, "menuItemInfo_Click");
@@ -389,7 +389,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J16_ReceiveStationList_WritesStationsNeu() {
+        public void ReceiveStationList_WritesStationsNeu() {
             var f = Form(new[] { "EDDH" }, NoAlarm);
             string cwd = Environment.CurrentDirectory, dir = Path.Combine(Temp, "receive");
             string nocountry = Path.Combine(Root, "stubs", "noaa", "decoded", "ZZZZ.TXT"); // no country
@@ -413,7 +413,7 @@ namespace WindAlarm.Tests {
         }
 
         [Fact]
-        public void J17_ErrorDialog_TitleDetailsAndReportMail() {
+        public void ErrorDialog_TitleDetailsAndReportMail() {
             ClearOutbox();
             var info = new Shared.Tools.AppError.ExceptionInfo(new InvalidOperationException("boom"));
             var shown = Ui(() => {
