@@ -153,7 +153,7 @@ namespace WindAlarm {
 
         private int                 configUpdateMode            = 0;
         private int                 configUpdateInterval        = 10;
-        private bool                initializing                 = true;
+        private bool                initializing                = true;
         private bool                configStoreData             = false;
         private System.Drawing.Size szNormal = new System.Drawing.Size (0, 0);
         private System.Drawing.Point ptNormal = new System.Drawing.Point (0, 0);
